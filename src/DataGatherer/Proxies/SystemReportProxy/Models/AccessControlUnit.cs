@@ -1,0 +1,65 @@
+using TelroTo.Common;
+using TelroTo.Common.Attributes;
+
+namespace TelroTo.Modules.Core.Proxies.SystemReportProxy.Models
+{
+    public class AccessControlUnit
+    {
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string IdHash { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string Manufacturer { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string Model { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string FirmwareVersion { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string PlatformVersion { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string RunningState { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public bool? IsFederated { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string CreationTime { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.X)]
+        public string Username { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string Id { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string Name { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string OwnerMasterRole { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public double? Latitude { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public double? Longitude { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string Description { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string LogicalId { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string IPAddress { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string PhysicalAddress { get; set; }
+
+        [IgnoreCollectionPolicy(CollectionPolicyFlags.XD)]
+        public string TimeZoneId { get; set; }
+    }
+}

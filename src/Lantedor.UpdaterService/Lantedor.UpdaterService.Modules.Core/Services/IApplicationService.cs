@@ -1,0 +1,10 @@
+using System;
+using TelroTo.Common;
+
+namespace TelroTo.Modules.Core.Services
+{
+    public interface IApplicationService : IService, IDisposable
+    {
+        GusType GetGusType();
+    }
+}

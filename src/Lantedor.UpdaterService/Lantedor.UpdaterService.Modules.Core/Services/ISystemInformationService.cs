@@ -1,0 +1,11 @@
+using System;
+using TelroTo.Common;
+
+namespace TelroTo.Modules.Core.Services
+{
+    public interface ISystemInformationService : IService, IDisposable
+    {
+        string GetSystemId();
+        CollectionPolicy GetCollectionPolicy();
+    }
+}

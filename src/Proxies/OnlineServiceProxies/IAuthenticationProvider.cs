@@ -1,0 +1,11 @@
+namespace TelroTo.Modules.Core.Proxies.OnlineServiceProxies
+{
+    using TelroTo.Business.Model.Authentication.UpdateService;
+
+    public interface IAuthenticationProvider
+    {
+        Token GetToken();
+
+        void ResetToken();
+    }
+}

@@ -1,0 +1,33 @@
+namespace TelroTo.Modules.Core.Proxies
+{
+    using System;
+    using System.Collections.Generic;
+    using SystemReportProxy.Models;
+
+    public interface ISystemReportProxy : IDisposable
+    {
+        bool SubmitInventoryReport(InventoryReport inventoryReport);
+
+        bool SubmitMachineReport(MachineReport inventoryReport);
+
+        bool SubmitDiagnosticReport(DiagnosticReport diagnosticReport);
+
+        bool SubmitArchiverStatsReport(ArchiverStatsReport archiverStatsReport);
+
+        RecommendedFirmwareReport GetRecommendedFirmwareReport(FirmwareReport firmwareReport);
+
+        bool IsInventoryReportNeeded(string systemIdHash);
+
+        bool IsMachineReportNeeded(string windowsSidHash, string machineNameHash);
+
+        bool IsDiagnosticReportNeeded(string windowsSidHash, string machineNameHash);
+
+        bool IsArchiverStatsReportNeeded(string systemIdHash);
+
+        bool IsUpdateRecommendedFirmwareNeeded(string systemIdHash);
+
+        bool SubmitLogEntries(IList<GusLog> logEntries);
+
+        string GetApiVersion();
+    }
+}

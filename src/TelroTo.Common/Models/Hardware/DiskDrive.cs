@@ -1,0 +1,9 @@
+namespace TelroTo.Modules.Core.Models.Hardware
+{
+    public class DiskDrive
+    {
+        public string Name { get; set; }
+
+        public long? Size { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TelroTo.Modules.Core.Models.Hardware
+{
+    public class VideoController
+    {
+        public string Name { get; set; }
+
+        public int? HorizontalResolution { get; set; }
+
+        public int? VerticalResolution { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using TelroTo.Modules.Core.Models;
+using System.Collections.Generic;
+
+namespace TelroTo.Modules.Core.Facades
+{
+    public interface IUpdaterServiceFacade
+    {
+        IEnumerable<Product> GetInstalledProducts();
+    }
+}

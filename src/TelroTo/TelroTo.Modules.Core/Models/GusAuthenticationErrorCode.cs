@@ -1,0 +1,11 @@
+namespace TelroTo.Modules.Core.Models
+{
+    public enum GusAuthenticationErrorCode
+    {
+        None = 0,
+        InvalidCertificate,
+        InactiveCertificate,
+        GusNotFound,
+        ThumbprintMismatch
+    }
+}
