@@ -12,7 +12,7 @@ namespace TelroTo.Modules.Core.AutoMapper
         public CoreAutoMapperProfile()
         {
             CreateMap<Version, string>()
-                .ConstructUsing(version =>
+                .ConstructUsing((version, context) =>
                 {
                     if (version == null)
                     {
@@ -23,7 +23,7 @@ namespace TelroTo.Modules.Core.AutoMapper
                 });
 
             CreateMap<string, Version>()
-                .ConstructUsing(s =>
+                .ConstructUsing((s, context) =>
                 {
                     if (!Version.TryParse(s, out var version))
                     {
@@ -40,6 +40,7 @@ namespace TelroTo.Modules.Core.AutoMapper
 
         private void MapProxyToBusiness()
         {
+            CreateMap<TelroTo.OnlineServiceProxy.Models.Online.Authentication.Token, TelroTo.Business.Model.Authentication.UpdateService.Token>();
         }
 
         private void MapBusinessToCoreModule()
@@ -53,6 +54,7 @@ namespace TelroTo.Modules.Core.AutoMapper
 
         private void MapBusinessToProxy()
         {
+            CreateMap<TelroTo.Common.Logging.OnlineLogEntry, Proxies.SystemReportProxy.Models.GusLog>();
             CreateMap<Models.UserCredentials, Proxies.OnlineServiceProxies.Models.UserCredentials>();
             CreateMap<Models.WebProxy, Proxies.OnlineServiceProxies.Models.WebProxy>();
 

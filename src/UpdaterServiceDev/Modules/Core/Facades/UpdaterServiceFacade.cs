@@ -1,7 +1,7 @@
 namespace TelroTo.Modules.Core.Facades
 {
     using System.Collections.Generic;
-    using Business.Repositories;
+    using TelroTo.Business.Repositories;
     using Common.Helpers;
     using Common.Logging;
     using Models;
@@ -44,7 +44,7 @@ namespace TelroTo.Modules.Core.Facades
         public IEnumerable<Product> GetInstalledProducts()
         {
             var products = _productRepository.GetInstalledProducts();
-            return _mappingHelper.Map<IEnumerable<Business.Model.Products.Product>, IEnumerable<Product>>(products);
+            return _mappingHelper.Map<IEnumerable<TelroTo.Business.Model.Products.Product>, IEnumerable<Product>>(products);
         }
         #endregion
     }

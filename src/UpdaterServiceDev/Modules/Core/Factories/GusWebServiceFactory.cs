@@ -1,7 +1,7 @@
 namespace TelroTo.Modules.Core.Factories
 {
     using System;
-    using Business.Model;
+    using TelroTo.Business.Model;
     using Common.Helpers;
     using Common.Logging;
     using Proxies;

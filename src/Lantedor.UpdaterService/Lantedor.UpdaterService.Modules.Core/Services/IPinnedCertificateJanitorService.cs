@@ -1,0 +1,8 @@
+using System;
+
+namespace TelroTo.Modules.Core.Services
+{
+    public interface IPinnedCertificateJanitorService : IService, IDisposable
+    {
+    }
+}
