@@ -4,6 +4,10 @@ using TelroTo.Common;
 using TelroTo.Host;
 using TelroTo.Modules.DependencyResolver;
 using Unity;
+using Xunit;
+
+// The logger's online entries go through a static event: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TelroTo.Modules.Core.Tests
 {

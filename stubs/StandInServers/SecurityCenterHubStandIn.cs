@@ -13,6 +13,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Channels;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 
 public sealed class SecurityCenterHub
 {
@@ -90,8 +91,10 @@ public sealed class SecurityCenterHub
                 await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("Unknown connection token."));
                 return;
             }
-            var form = await ctx.Request.ReadFormAsync();
-            var invocation = JsonNode.Parse(form["data"].ToString() is { Length: > 0 } d ? d : "{}");
+            // The .NET client posts "data=<url-encoded json>" without a Content-Type: read the body as a form.
+            using var reader = new StreamReader(ctx.Request.Body);
+            var form = QueryHelpers.ParseQuery(await reader.ReadToEndAsync());
+            var invocation = JsonNode.Parse(form.TryGetValue("data", out var d) && d.ToString().Length > 0 ? d.ToString() : "{}");
             var id = (string?)invocation?["I"] ?? "0";
             var hub = (string?)invocation?["H"] ?? "";
             var method = (string?)invocation?["M"] ?? "";
