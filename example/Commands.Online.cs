@@ -113,7 +113,7 @@ namespace TelroTo.Example
                     WindowsSidHash = obfuscator.ObfuscateString(Host.Settings.Machine.WindowsSid)
                 }).Result;
                 using (var file = File.OpenRead(path))
-                    return new { Upload = upload, Result = service.SubmitFile(upload.Url.ToString(), file).Result };
+                    return new { Upload = upload, Result = service.SubmitFile(upload.Url.ToString(), file).Result, Size = new FileInfo(path).Length };
             };
         }
 

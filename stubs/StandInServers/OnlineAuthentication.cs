@@ -32,6 +32,8 @@ public static class OnlineAuthentication
 
         app.MapPost("api/v1/Authentication/RefreshToken", async (HttpRequest request) =>
         {
+            if (state.RefreshStatus != 0)
+                return Results.Text($"Stand-in refresh status {state.RefreshStatus}", statusCode: state.RefreshStatus);
             var body = await request.ReadFromJsonAsync<GetRefreshedTokenRequest>(OnlineState.Json);
             if (string.IsNullOrEmpty(body?.RefreshToken) || !state.RefreshTokens.TryRemove(body.RefreshToken, out var identity))
                 return Results.BadRequest("Unknown refresh token.");

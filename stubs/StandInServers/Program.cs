@@ -49,6 +49,11 @@ app.MapPut("standin/token-lifetime/{seconds:double}", (double seconds) =>
     state.TokenLifetime = TimeSpan.FromSeconds(seconds);
     return Results.NoContent();
 });
+app.MapPut("standin/refresh-status/{code:int}", (int code) =>
+{
+    state.RefreshStatus = code;
+    return Results.NoContent();
+});
 // Answers the given status to any route under it: point a proxy's base address here to see its error handling.
 app.Map("standin/status/{code:int}/{**rest}", (int code) => Results.Text($"Stand-in status {code}", statusCode: code));
 

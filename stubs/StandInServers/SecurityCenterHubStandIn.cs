@@ -20,7 +20,8 @@ public sealed class SecurityCenterHub
     sealed class Connection
     {
         public string Id { get; } = Guid.NewGuid().ToString();
-        public string Token { get; } = Guid.NewGuid().ToString("N");
+        public Connection(string token) => Token = token;
+        public string Token { get; }
         public Channel<string> Outbox { get; } = Channel.CreateUnbounded<string>();
         public CancellationTokenSource Aborted { get; } = new();
         public bool Started { get; set; }
@@ -50,7 +51,7 @@ public sealed class SecurityCenterHub
 
         app.MapGet(b + "/negotiate", (HttpContext ctx) => Authorized(ctx, state, async () =>
         {
-            var connection = new Connection();
+            var connection = new Connection(Guid.NewGuid().ToString("N"));
             _connections[connection.Token] = connection;
             await SecurityCenterStandIn.Write(ctx, 200, new JsonObject
             {
@@ -74,7 +75,7 @@ public sealed class SecurityCenterHub
         {
             if (Find(ctx) is not { } connection)
             {
-                await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("Unknown connection token."));
+                await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("No connection token."));
                 return;
             }
             connection.Started = true;
@@ -88,7 +89,7 @@ public sealed class SecurityCenterHub
         {
             if (Find(ctx) is not { } connection)
             {
-                await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("Unknown connection token."));
+                await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("No connection token."));
                 return;
             }
             // The .NET client posts "data=<url-encoded json>" without a Content-Type: read the body as a form.
@@ -111,7 +112,7 @@ public sealed class SecurityCenterHub
 
         app.MapPost(b + "/abort", (HttpContext ctx) => Authorized(ctx, state, async () =>
         {
-            if (Find(ctx) is { } connection && _connections.TryRemove(connection.Token, out _))
+            if (_connections.TryRemove(ctx.Request.Query["connectionToken"].ToString(), out var connection))
             {
                 connection.Aborted.Cancel();
             }
@@ -163,8 +164,10 @@ public sealed class SecurityCenterHub
         await next();
     }
 
-    Connection? Find(HttpContext ctx) =>
-        _connections.TryGetValue(ctx.Request.Query["connectionToken"].ToString(), out var c) ? c : null;
+    // As a SignalR server, any connection token goes (after a restart of the stand-in a client reconnects with its old one).
+    Connection? Find(HttpContext ctx) => ctx.Request.Query["connectionToken"].ToString() is { Length: > 0 } token
+        ? _connections.GetOrAdd(token, t => new Connection(t))
+        : null;
 
     // The serverSentEvents stream: "data: initialized", the init message, then the messages and keep-alives.
     async Task Stream(HttpContext ctx, bool initialize)
@@ -176,7 +179,7 @@ public sealed class SecurityCenterHub
         }
         if (Find(ctx) is not { } connection)
         {
-            await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("Unknown connection token."));
+            await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("No connection token."));
             return;
         }
 
@@ -184,6 +187,7 @@ public sealed class SecurityCenterHub
         ctx.Response.ContentType = "text/event-stream";
         ctx.Response.Headers.CacheControl = "no-cache";
         connection.Streaming = true;
+        connection.Started |= !initialize;
         using var stop = CancellationTokenSource.CreateLinkedTokenSource(ctx.RequestAborted, connection.Aborted.Token);
         try
         {

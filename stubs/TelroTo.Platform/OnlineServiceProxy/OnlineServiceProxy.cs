@@ -76,6 +76,7 @@ namespace TelroTo.OnlineServiceProxy.Exceptions
     }
 }
 
+// Stand-in for the maker's threading library (Lantedor.Threading): runs an action on the thread pool.
 namespace Lantedor.Threading
 {
     public static class ActionInvoker
