@@ -253,7 +253,7 @@ namespace TelroTo.Modules.Core.Tests
                 var deadline = DateTime.UtcNow.AddSeconds(30);
                 while (!receivedFrom(pushed) && DateTime.UtcNow < deadline)
                 {
-                    Push(http, $"event?source={pushed}&type=FirmwareUpgradeSuccess");
+                    Push(http, loaded, $"event?source={pushed}&type=FirmwareUpgradeSuccess");
                     Thread.Sleep(500);
                 }
                 lock (events)
@@ -266,8 +266,8 @@ namespace TelroTo.Modules.Core.Tests
                 // an event pushed after it marks that the client has read it.
                 var entity = Guid.NewGuid();
                 var marker = Guid.NewGuid();
-                Assert.True((int)Push(http, $"entity-added?id={entity}&type=VideoUnits")["Delivered"] >= 1);
-                Push(http, $"event?source={marker}&type=FirmwareUpgradeSuccess");
+                Assert.True((int)Push(http, loaded, $"entity-added?id={entity}&type=VideoUnits")["Delivered"] >= 1);
+                Push(http, loaded, $"event?source={marker}&type=FirmwareUpgradeSuccess");
                 deadline = DateTime.UtcNow.AddSeconds(15);
                 while (!receivedFrom(marker) && DateTime.UtcNow < deadline)
                 {
@@ -281,9 +281,12 @@ namespace TelroTo.Modules.Core.Tests
             }
         }
 
-        private static JObject Push(HttpClient http, string route)
+        // The stand-in's push route, on its plain http listener (the one of the online services): the https one to
+        // localhost is kept for the hub client's own requests.
+        private static JObject Push(HttpClient http, LoadedModule loaded, string route)
         {
-            var response = http.PostAsync(new Uri(new Uri("https://localhost/standin/hub/"), route), new StringContent("")).Result;
+            var pushes = new Uri(new Uri(loaded.Host.Settings.AuthenticateServiceUrl), "standin/hub/");
+            var response = http.PostAsync(new Uri(pushes, route), new StringContent("")).Result;
             response.EnsureSuccessStatusCode();
             return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
