@@ -36,7 +36,7 @@ make_certificates() {
     echo "making the stand-in CA and the localhost certificate in $CERTS"
     local work
     work="$(mktemp -d)"
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=TelroTo Stand-in CA" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=TelroTo Stand-in CA $(openssl rand -hex 4)" \
         -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" \
         -keyout "$CERTS/ca.key" -out "$CERTS/ca.crt" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$CERTS/localhost.key" -out "$work/localhost.csr" 2>/dev/null
