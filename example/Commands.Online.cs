@@ -32,6 +32,7 @@ namespace TelroTo.Example
                 return token == null ? null : new
                 {
                     SystemId = token.RawToken.Claims.FirstOrDefault(claim => claim.Type == "systemid")?.Value,
+                    ValidationKey = token.RawToken.Claims.FirstOrDefault(claim => claim.Type == "validationkey")?.Value,
                     token.IsAnonymous,
                     ValidTo = token.RawToken.ValidTo,
                     token.IsExpired,
