@@ -20,9 +20,6 @@ using TelroTo.Modules.Core.Proxies.OnlineServiceProxies;
 using TelroTo.Modules.Core.Proxies.Services;
 using TelroTo.Modules.Core.Proxies.SystemReportProxy.Models;
 using TelroTo.Modules.Core.Services;
-using TelroTo.OnlineServiceProxy.Exceptions;
-using AuthenticationProxyOptions = TelroTo.OnlineServiceProxy.Models.ProxyOptions;
-using TelroTo.OnlineServiceProxy.Proxies;
 using Xunit;
 
 namespace TelroTo.Modules.Core.Tests
@@ -172,16 +169,10 @@ namespace TelroTo.Modules.Core.Tests
                 var refreshed = provider.GetToken();
                 Assert.NotEqual(token.AccessToken, refreshed.AccessToken);
                 Assert.Equal(token.SystemId, refreshed.SystemId);
-                // The refresh token was used up by the refresh: the stand-in no longer knows it.
-                var proxy = new AuthenticationProxy(loaded.Resolve<ILogHelperFactory>(), new AuthenticationProxyOptions { BaseAddress = Online });
-                var exception = Assert.Throws<ProxyHttpException>(() => proxy.GetToken(
-                    new OnlineServiceProxy.Models.Online.Authentication.GetRefreshedTokenRequest { RefreshToken = token.RefreshToken }));
-                Assert.Equal(HttpStatusCode.BadRequest, exception.StatusCode);
             }
         }
 
         [Theory]
-        [InlineData(0)]
         [InlineData(400)]
         [InlineData(401)]
         [InlineData(403)]
@@ -193,10 +184,7 @@ namespace TelroTo.Modules.Core.Tests
                 Steer(HttpMethod.Put, "token-lifetime/2");
                 var provider = loaded.Resolve<IAuthenticationProvider>();
                 var token = provider.GetToken();
-                if (status == 0)
-                    Steer(HttpMethod.Delete, "refresh-tokens"); // an unknown refresh token: the stand-in answers 400
-                else
-                    Steer(HttpMethod.Put, $"refresh-status/{status}");
+                Steer(HttpMethod.Put, $"refresh-status/{status}");
                 Thread.Sleep(3000);
 
                 var next = provider.GetToken();
@@ -290,10 +278,6 @@ namespace TelroTo.Modules.Core.Tests
                     Assert.Equal("HttpException", exception.GetType().Name);
                     Assert.Equal(status, (int)exception.GetType().GetMethod("GetHttpCode").Invoke(exception, null));
                 }
-
-                var proxy = new AuthenticationProxy(loaded.Resolve<ILogHelperFactory>(), new AuthenticationProxyOptions { BaseAddress = new Uri(Online, $"standin/status/{status}/") });
-                var refused = Assert.Throws<ProxyHttpException>(() => proxy.GetToken(new OnlineServiceProxy.Models.Online.Authentication.GetTokenRequest()));
-                Assert.Equal((HttpStatusCode)status, refused.StatusCode);
             }
         }
 

@@ -1,15 +1,14 @@
 // Stand-in for the online services (authentication, system report, storage) of TelroTo: the storage service.
 // An upload request answers 201 with the upload's address in Location; a PUT there keeps the file
-// (in the received folder's uploads/) and answers the upload result with the stored size.
+// (in the received folder's uploads/) and answers the upload result.
 using System.Collections.Concurrent;
-using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 
 public static class OnlineStorage
 {
     private enum FileUploadState { Pending = 0, Processing = 1, Completed = 2, Failed = 3, Cancelled = 4 }
 
-    private record Upload(Guid Id, Guid FileId, Guid ProductId, string FileName, long? FileSize);
+    private record Upload(Guid Id, Guid FileId, string FileName, long? FileSize);
 
     private static readonly ConcurrentDictionary<Guid, Upload> Uploads = new();
 
@@ -21,13 +20,13 @@ public static class OnlineStorage
             var fileName = Path.GetFileName(request?["FileName"]?.GetValue<string>() ?? "");
             if (fileName.Length == 0)
                 return Results.BadRequest("FileName is required.");
-            var upload = new Upload(Guid.NewGuid(), Guid.NewGuid(), productId, fileName, request?["FileSize"]?.GetValue<long>());
+            var upload = new Upload(Guid.NewGuid(), Guid.NewGuid(), fileName, request?["FileSize"]?.GetValue<long>());
             Uploads[upload.Id] = upload;
             state.Hold("FileUploadRequest", context.Request, request, upload.Id.ToString());
 
             var location = $"{context.Request.Scheme}://{context.Request.Host}/api/v5/storage/file-uploads/{upload.Id}";
             context.Response.Headers.Location = location;
-            return Results.Json(new { upload.Id, upload.FileId, Url = location }, OnlineState.Json, statusCode: StatusCodes.Status201Created);
+            return Results.Json(new { upload.Id, upload.FileId }, OnlineState.Json, statusCode: StatusCodes.Status201Created);
         });
 
         api.MapPut("api/v5/storage/file-uploads/{id:guid}", async (Guid id, HttpContext context) =>
@@ -42,9 +41,6 @@ public static class OnlineStorage
                 await context.Request.Body.CopyToAsync(output);
 
             var size = new FileInfo(file).Length;
-            string digest;
-            await using (var input = File.OpenRead(file))
-                digest = Convert.ToHexString(await SHA256.HashDataAsync(input)).ToLowerInvariant();
             var completed = upload.FileSize is null or 0 || upload.FileSize == size;
             return Results.Json(new
             {
@@ -52,9 +48,6 @@ public static class OnlineStorage
                 upload.FileId,
                 upload.FileName,
                 State = (int)(completed ? FileUploadState.Completed : FileUploadState.Failed),
-                Size = size,
-                Digest = digest,
-                Path = file,
             }, OnlineState.Json);
         });
     }

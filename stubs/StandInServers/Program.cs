@@ -17,7 +17,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
     {
         kestrel.Listen(address, online.GetValue("Port", 5080));
         if (!string.IsNullOrEmpty(certificate))
-            kestrel.Listen(address, securityCenter.GetValue("HttpsPort", 443),
+            kestrel.Listen(address, securityCenter.GetValue<int>("HttpsPort"),
                 listen => listen.UseHttps(Path.GetFullPath(certificate, root), securityCenter["CertificatePassword"]));
     }
 });
@@ -36,14 +36,12 @@ OnlineAuthentication.Map(app, state);
 var secured = app.MapGroup("").AddEndpointFilter(state.RequireBearer);
 OnlineReports.Map(secured, state);
 OnlineStorage.Map(secured, state);
-SecurityCenterStandIn.Map(app, Path.GetFullPath(securityCenter["DataFile"] ?? "../data/securitycenter.json", root));
+SecurityCenterStandIn.Map(app, Path.GetFullPath(securityCenter["DataFile"]!, root));
 
 // The stand-in's own routes, to look at it and to steer it from tests.
 app.MapGet("standin/health", () => "ok");
 app.MapGet("standin/received/{kind}", (string kind) =>
     state.Last(kind) is { } received ? Results.Json(received, OnlineState.Json) : Results.NotFound($"No {kind} received."));
-app.MapDelete("standin/received", () => { state.ForgetReports(); return Results.NoContent(); });
-app.MapDelete("standin/refresh-tokens", () => { state.RefreshTokens.Clear(); return Results.NoContent(); });
 app.MapPut("standin/token-lifetime/{seconds:double}", (double seconds) =>
 {
     state.TokenLifetime = TimeSpan.FromSeconds(seconds);

@@ -1,11 +1,9 @@
 // Stands in for Security Center's SignalR 2 hub under /REST/signalr (same https server as the REST stand-in),
-// with the serverSentEvents transport only: negotiate, connect, reconnect, start, send, abort, ping.
+// with the serverSentEvents transport only: negotiate, connect, reconnect, start, send, abort.
 // ServerAdminHub sends DirectoryReadyUpdated(true) once a client has started; EntitiesStreamHub takes
-// SetEntityTypeFilter and streams entityAdded, entityRemoved, entityInvalidated and eventReceived that match it.
+// SetEntityTypeFilter and streams entityAdded and eventReceived that match it.
 // Plain routes push to every started client:
-//   POST /standin/hub/entity-added?id=...&type=VideoUnits        POST /standin/hub/entity-removed?id=...&type=...
-//   POST /standin/hub/entity-invalidated?id=...&type=...&flags=0 POST /standin/hub/event?source=...&type=FirmwareUpgradeSuccess
-//   POST /standin/hub/directory-ready?ready=true                  GET  /standin/hub/connections
+//   POST /standin/hub/entity-added?id=...&type=VideoUnits        POST /standin/hub/event?source=...&type=FirmwareUpgradeSuccess
 // Every hub request carries the same Authorization header as the REST API (Basic or Token), else 401.
 
 using System.Collections.Concurrent;
@@ -25,7 +23,6 @@ public sealed class SecurityCenterHub
         public Channel<string> Outbox { get; } = Channel.CreateUnbounded<string>();
         public CancellationTokenSource Aborted { get; } = new();
         public bool Started { get; set; }
-        public bool Streaming { get; set; }
         public JsonNode? Filter { get; set; }
         int _cursor;
 
@@ -119,12 +116,7 @@ public sealed class SecurityCenterHub
             await SecurityCenterStandIn.Write(ctx, 200, new JsonObject());
         }));
 
-        app.MapGet(b + "/ping", (HttpContext ctx) => Authorized(ctx, state,
-            () => SecurityCenterStandIn.Write(ctx, 200, new JsonObject { ["Response"] = "pong" })));
-
         app.MapPost("/standin/hub/entity-added", (HttpContext ctx) => PushEntity(ctx, "entityAdded"));
-        app.MapPost("/standin/hub/entity-removed", (HttpContext ctx) => PushEntity(ctx, "entityRemoved"));
-        app.MapPost("/standin/hub/entity-invalidated", (HttpContext ctx) => PushEntity(ctx, "entityInvalidated"));
         app.MapPost("/standin/hub/event", async (HttpContext ctx) =>
         {
             var source = ctx.Request.Query["source"].ToString();
@@ -138,20 +130,6 @@ public sealed class SecurityCenterHub
                 c => c.Send("EntitiesStreamHub", "eventReceived", new JsonObject { ["SourceEntity"] = source, ["EventType"] = type }));
             await SecurityCenterStandIn.Write(ctx, 200, new JsonObject { ["Delivered"] = delivered });
         });
-        app.MapPost("/standin/hub/directory-ready", async (HttpContext ctx) =>
-        {
-            var ready = !string.Equals(ctx.Request.Query["ready"], "false", StringComparison.OrdinalIgnoreCase);
-            var delivered = Push(_ => true, c => c.Send("ServerAdminHub", "DirectoryReadyUpdated", ready));
-            await SecurityCenterStandIn.Write(ctx, 200, new JsonObject { ["Delivered"] = delivered });
-        });
-        app.MapGet("/standin/hub/connections", (HttpContext ctx) => SecurityCenterStandIn.Write(ctx, 200,
-            new JsonArray(_connections.Values.Select(c => (JsonNode)new JsonObject
-            {
-                ["ConnectionId"] = c.Id,
-                ["Started"] = c.Started,
-                ["Streaming"] = c.Streaming,
-                ["Filter"] = c.Filter?.DeepClone(),
-            }).ToArray())));
     }
 
     static async Task Authorized(HttpContext ctx, SecurityCenterState state, Func<Task> next)
@@ -186,7 +164,6 @@ public sealed class SecurityCenterHub
         ctx.Response.StatusCode = 200;
         ctx.Response.ContentType = "text/event-stream";
         ctx.Response.Headers.CacheControl = "no-cache";
-        connection.Streaming = true;
         connection.Started |= !initialize;
         using var stop = CancellationTokenSource.CreateLinkedTokenSource(ctx.RequestAborted, connection.Aborted.Token);
         try
@@ -220,7 +197,6 @@ public sealed class SecurityCenterHub
         }
         finally
         {
-            connection.Streaming = false;
             _connections.TryRemove(connection.Token, out _);
         }
     }
@@ -240,18 +216,7 @@ public sealed class SecurityCenterHub
             await SecurityCenterStandIn.Write(ctx, 400, SecurityCenterStandIn.Error("id (a guid) is required."));
             return;
         }
-        var flags = uint.TryParse(ctx.Request.Query["flags"], out var f) ? f : 0;
-        var delivered = Push(c => Matches(c.Filter, "EntityTypes", type, id), c =>
-        {
-            if (method == "entityInvalidated")
-            {
-                c.Send("EntitiesStreamHub", method, id, type, flags);
-            }
-            else
-            {
-                c.Send("EntitiesStreamHub", method, id, type);
-            }
-        });
+        var delivered = Push(c => Matches(c.Filter, "EntityTypes", type, id), c => c.Send("EntitiesStreamHub", method, id, type));
         await SecurityCenterStandIn.Write(ctx, 200, new JsonObject { ["Delivered"] = delivered });
     }
 

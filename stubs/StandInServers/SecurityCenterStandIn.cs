@@ -25,7 +25,7 @@ public static class SecurityCenterStandIn
         var state = app.Services.GetRequiredService<SecurityCenterState>();
         state.DataFile = dataFile;
 
-        app.MapMethods("/rest/{**path}", new[] { "GET", "PUT", "POST", "DELETE" }, async (HttpContext ctx) =>
+        app.MapMethods("/rest/{**path}", new[] { "GET", "PUT" }, async (HttpContext ctx) =>
         {
             var data = state.ReadData();
             var caller = SecurityCenterState.Authorize(ctx.Request.Headers.Authorization, data);
@@ -128,10 +128,6 @@ public static class SecurityCenterStandIn
                 var report = slot.Report ?? data["RecommendedFirmwareReport"];
                 return report == null ? (404, Error("No recommended firmware report.")) : (200, report.DeepClone());
             }
-            if (!verb.Equals("PUT", StringComparison.OrdinalIgnoreCase))
-            {
-                return (405, Error($"{verb} is not allowed on {route}."));
-            }
             if (caller != Caller.Full)
             {
                 return (403, Error("The user lacks the privilege to modify the recommended firmware report."));
@@ -149,10 +145,7 @@ public static class SecurityCenterStandIn
             return (405, Error($"{verb} is not allowed on {route}."));
         }
 
-        if (!TryFederation(query, out var federation))
-        {
-            return (400, Error("federation must be NotFederated, Federated or All."));
-        }
+        var federation = query.TryGetValue("federation", out var value) ? value.ToString() : "NotFederated";
 
         switch (s)
         {
@@ -166,11 +159,7 @@ public static class SecurityCenterStandIn
                 var wanted = new HashSet<Guid>();
                 foreach (var id in ids)
                 {
-                    if (!Guid.TryParse(id, out var guid))
-                    {
-                        return (400, Error($"{id} is not an entity id."));
-                    }
-                    wanted.Add(guid);
+                    wanted.Add(Guid.Parse(id));
                 }
                 return (200, new JsonArray(Items(data, federation, UnitLists)
                     .Where(x => wanted.Contains(IdOf(x))).Select(x => x.DeepClone()).ToArray()));
@@ -207,20 +196,6 @@ public static class SecurityCenterStandIn
 
     static readonly string[] UnitLists = { "AccessControlUnits", "LprUnits", "VideoUnits", "Patrollers", "InterfaceModules" };
     static readonly string[] EntityLists = UnitLists.Concat(new[] { "Cameras", "Agents" }).ToArray();
-
-    static bool TryFederation(IQueryCollection query, out string federation)
-    {
-        federation = query.TryGetValue("federation", out var value) ? value.ToString() : "NotFederated";
-        foreach (var known in new[] { "NotFederated", "Federated", "All" })
-        {
-            if (known.Equals(federation, StringComparison.OrdinalIgnoreCase))
-            {
-                federation = known;
-                return true;
-            }
-        }
-        return false;
-    }
 
     static IEnumerable<JsonNode> Items(JsonNode data, string federation, params string[] lists) =>
         lists.SelectMany(list => (data[list] as JsonArray ?? new JsonArray()).OfType<JsonNode>())

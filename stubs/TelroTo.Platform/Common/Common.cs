@@ -90,10 +90,7 @@ namespace TelroTo.Common.Exceptions.ProxyExceptions
     {
         public ServiceUnavailableException(string message, Faults.CustomFault fault) : base(message)
         {
-            Fault = fault;
         }
-
-        public Faults.CustomFault Fault { get; }
     }
 }
 

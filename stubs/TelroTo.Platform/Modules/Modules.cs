@@ -12,7 +12,6 @@ namespace TelroTo.Modules
 {
     public enum ServiceState
     {
-        Created,
         Initialized,
         Loaded,
         Unloaded
@@ -149,11 +148,6 @@ namespace TelroTo.Modules.EventHandlers
     public class Publisher : IPublisher
     {
         public event EventHandler<MessageEventArgs> MessageReceived;
-
-        public void Publish(object sender, MessageEventArgs args)
-        {
-            MessageReceived?.Invoke(sender, args);
-        }
     }
 }
 

@@ -174,7 +174,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
         private const string RecommendedFirmwareReportRoute = "firmware/recommended-report";
 
         private readonly ILoggerHelper _logger;
-        private readonly RestDataProvider.RestDataProvider _restDataProvider;
+        private readonly IRestDataProvider _restDataProvider;
         private bool _disposed;
 
         private static Uri Relative(string route)
