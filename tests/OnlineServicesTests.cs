@@ -75,6 +75,11 @@ namespace TelroTo.Modules.Core.Tests
                 Assert.False(Reports(loaded).IsMachineReportNeeded(report.WindowsSIDHash, report.MachineNameHash));
                 Assert.False(string.IsNullOrEmpty(Reports(loaded).GetApiVersion()));
 
+                // A cloud upload backlog of more than 2 GB reaches the service whole.
+                var stats = new ArchiverStatsReport { SystemIdHash = Guid.NewGuid().ToString("N"), ArchiverStats = new[] { new ArchiverStat { CloudArchivesBacklogSizeInBytes = 3221225472 } } };
+                Assert.True(Reports(loaded).SubmitArchiverStatsReport(stats));
+                Assert.Equal(3221225472, (long)Received("ArchiverStatsReport")["Body"]["ArchiverStats"][0]["CloudArchivesBacklogSizeInBytes"]);
+
                 var recommended = Reports(loaded).GetRecommendedFirmwareReport(new FirmwareReport
                 {
                     VideoModelFirmwares = new[] { new ModelFirmware { Manufacturer = "Axis", ModelName = "P3245-V", FirmwareVersion = "9.0" } }.ToList()

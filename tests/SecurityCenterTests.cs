@@ -78,6 +78,7 @@ namespace TelroTo.Modules.Core.Tests
                 Assert.Equal((string)videoUnit["Config"]["DriverName"], Query(loaded, p => p.GetVideoUnitSpecificConfig(Id(videoUnit))).DriverName);
                 var stat = Query(loaded, p => p.GetArchiverStat(archiverId.ToString()));
                 Assert.Equal((int)Data["ArchiverStats"][archiverId.ToString()]["ActiveCameras"], stat.ActiveCameras);
+                Assert.Equal((long?)Data["ArchiverStats"][archiverId.ToString()]["CloudArchivesBacklogSizeInBytes"], stat.CloudArchivesBacklogSizeInBytes);
                 Assert.Single(stat.DiskGroup);
 
                 // The firmware report put to Security Center reads back.

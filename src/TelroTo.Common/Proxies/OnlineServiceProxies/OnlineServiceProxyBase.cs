@@ -39,7 +39,7 @@ namespace TelroTo.Modules.Core.Proxies.OnlineServiceProxies
             var webRequestHandler = GetWebRequestHandler();
             webRequestHandler.ServerCertificateValidationCallback += (sender, certificate, chain, errors) =>
             {
-                return ProxyOptions.ProxyBaseAddress != null || CertificateValidator.ValidateCertificateHandler(sender, certificate, errors);
+                return CertificateValidator.ValidateCertificateHandler(sender, certificate, errors);
             };
 
             Client = HttpClientFactory.Create(webRequestHandler,

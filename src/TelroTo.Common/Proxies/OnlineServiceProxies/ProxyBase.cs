@@ -108,7 +108,7 @@ namespace TelroTo.Modules.Core.Proxies.OnlineServiceProxies
         protected virtual void CreateHttpClient()
         {
             var webRequestHandler = new WebRequestHandler() { UseProxy = false };
-            webRequestHandler.ServerCertificateValidationCallback += (sender, certificate, chain, errors) => { return true; };
+            webRequestHandler.ServerCertificateValidationCallback += (sender, certificate, chain, errors) => { return CertificateValidator.ValidateCertificateHandler(sender, certificate, errors); };
 
             Client = HttpClientFactory.Create(webRequestHandler);
         }

@@ -69,7 +69,7 @@ namespace TelroTo.Modules.Core.Proxies.SystemReportProxy.Models
 
         public int? CloudArchivesBacklogFilesCount { get; set; }
 
-        public int? CloudArchivesBacklogSizeInBytes { get; set; }
+        public long? CloudArchivesBacklogSizeInBytes { get; set; }
 
         public DateTime? CloudArchivesBacklogOldestFileStartTime { get; set; }
 
