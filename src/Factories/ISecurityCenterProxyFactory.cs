@@ -5,6 +5,6 @@ namespace TelroTo.Modules.Core.Factories
     public interface ISecurityCenterProxyFactory
     {
         ISecurityCenterProxy GetSecurityCenterProxy();
-        ISecurityCenterProxy GetSecurityCenterProxy(SecurityCenterProxyOptions systemReportOptions);
+        ISecurityCenterProxy GetSecurityCenterProxy(SecurityCenterProxyOptions securityCenterProxyOptions);
     }
 }

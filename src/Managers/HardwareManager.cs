@@ -10,7 +10,7 @@ namespace TelroTo.Modules.Core.Managers
 
     public class HardwareManager : IHardwareManager
     {
-        #region
+        #region Constants
         /// <summary>
         /// String constant for the Win32_DiskDrive hardware model.
         /// </summary>

@@ -8,7 +8,7 @@ namespace TelroTo.Modules.Core.Proxies
     {
         bool SubmitInventoryReport(InventoryReport inventoryReport);
 
-        bool SubmitMachineReport(MachineReport inventoryReport);
+        bool SubmitMachineReport(MachineReport machineReport);
 
         bool SubmitDiagnosticReport(DiagnosticReport diagnosticReport);
 

@@ -49,8 +49,7 @@ namespace TelroTo.Modules.Core.Services
         {
             var securityCenterSystemInfoManager = _securityCenterInfoManagerResolver.Create();
             securityCenterSystemInfoManager.RefreshSecurityCenterInformation();
-            var securityCenterInfo = securityCenterSystemInfoManager.GetSecurityCenterInformation();
-            return securityCenterInfo;
+            return securityCenterSystemInfoManager.GetSecurityCenterInformation();
         }
 
         #endregion

@@ -25,7 +25,7 @@ namespace TelroTo.Modules.Core.Proxies.GusWebServiceProxy
 
             using (var response = Post(route, content))
             {
-                var result = (FileUpload)await response.Content.ReadAsAsync(typeof(FileUpload));
+                var result = await response.Content.ReadAsAsync<FileUpload>();
                 result.Url = response.Headers.Location;
 
                 return result;
@@ -38,7 +38,7 @@ namespace TelroTo.Modules.Core.Proxies.GusWebServiceProxy
             Authenticate();
             using (var response = Put(uploadUri, streamContent))
             {
-                return (UploadResult)await response.Content.ReadAsAsync(typeof(UploadResult));
+                return await response.Content.ReadAsAsync<UploadResult>();
             }
         }
     }

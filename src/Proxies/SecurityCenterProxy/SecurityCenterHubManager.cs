@@ -223,24 +223,21 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
             JArray entityType = new JArray();
 
             eventType.Add(Enum.GetName(typeof(EventType), EventType.FirmwareUpgradeSuccess));
-            JObject tmp = new JObject
+            entityType.Add(new JObject
             {
                 { "Key", "VideoUnits" },
                 { "Value", "All" }
-            };
-            entityType.Add(tmp);
-            tmp = new JObject
+            });
+            entityType.Add(new JObject
             {
                 { "Key", "LprUnits" },
                 { "Value", "All" }
-            };
-            entityType.Add(tmp);
-            tmp = new JObject
+            });
+            entityType.Add(new JObject
             {
                 { "Key", "Units" },
                 { "Value", "All" }
-            };
-            entityType.Add(tmp);
+            });
 
 
             filters.Add("Entities", entities);

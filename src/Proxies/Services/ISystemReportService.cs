@@ -7,7 +7,7 @@ namespace TelroTo.Modules.Core.Proxies.Services
     {
         bool SubmitInventoryReport(InventoryReport inventoryReport);
 
-        bool SubmitMachineReport(MachineReport inventoryReport);
+        bool SubmitMachineReport(MachineReport machineReport);
 
         bool SubmitDiagnosticReport(DiagnosticReport diagnosticReport);
 

@@ -27,9 +27,9 @@ namespace TelroTo.Modules.Core.Proxies.SystemReportProxy
         public bool SubmitInventoryReport(InventoryReport inventoryReport)
         {
             var webMethod = $"api/v1/Reports/InventoryReports/";
-            var collectionPolicyFlag = _systemReportProxyOptions.CollectionPolicy;
+            var collectionPolicy = _systemReportProxyOptions.CollectionPolicy;
 
-            var content = new ObjectContent<InventoryReport>(inventoryReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicyFlag)));
+            var content = new ObjectContent<InventoryReport>(inventoryReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicy)));
 
             var bytes = content.ReadAsByteArrayAsync().Result;
 
@@ -53,9 +53,9 @@ namespace TelroTo.Modules.Core.Proxies.SystemReportProxy
         public bool SubmitMachineReport(MachineReport machineReport)
         {
             var webMethod = $"api/v1/Reports/MachineReports/";
-            var collectionPolicyFlag = _systemReportProxyOptions.CollectionPolicy;
+            var collectionPolicy = _systemReportProxyOptions.CollectionPolicy;
 
-            var content = new ObjectContent<MachineReport>(machineReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicyFlag)));
+            var content = new ObjectContent<MachineReport>(machineReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicy)));
 
             var bytes = content.ReadAsByteArrayAsync().Result;
 
@@ -104,9 +104,9 @@ namespace TelroTo.Modules.Core.Proxies.SystemReportProxy
         public bool SubmitArchiverStatsReport(ArchiverStatsReport archiverStatsReport)
         {
             var webMethod = $"api/v1/Reports/ArchiverStatsReports/";
-            var collectionPolicyFlag = _systemReportProxyOptions.CollectionPolicy;
+            var collectionPolicy = _systemReportProxyOptions.CollectionPolicy;
 
-            var content = new ObjectContent<ArchiverStatsReport>(archiverStatsReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicyFlag)));
+            var content = new ObjectContent<ArchiverStatsReport>(archiverStatsReport, GetMediaTypeFormatter(GetCollectionPolicyFlags(collectionPolicy)));
 
             var bytes = content.ReadAsByteArrayAsync().Result;
 

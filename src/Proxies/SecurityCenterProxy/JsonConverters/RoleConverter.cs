@@ -59,7 +59,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.JsonConverters
             IEnumerable<Type> types = _baseType.Assembly.GetTypes()
                 .Where(type => type.IsSubclassOf(_baseType) && Attribute.IsDefined(type, _subTypeAttributeType));
 
-            Type type1 =
+            Type targetType =
                 types.Where(x => x.GetCustomAttributes(_subTypeAttributeType).Any(y =>
                 {
                     PropertyInfo propertyType = _subTypeAttributeType.GetProperty("Id");
@@ -68,13 +68,13 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.JsonConverters
                         return false;
                     }
 
-                    return propertyType.GetValue(y, null).ToString().Equals(idValue.ToString(), StringComparison.OrdinalIgnoreCase);
+                    return propertyType.GetValue(y, null).ToString().Equals(idValue, StringComparison.OrdinalIgnoreCase);
                 })).ToList().SingleOrDefault() ?? objectType;
 
-            if (type1 != objectType)
+            if (targetType != objectType)
             {
                 // Create target object based on the derived object type.
-                existingValue = serializer.ContractResolver.ResolveContract(type1).DefaultCreator();
+                existingValue = serializer.ContractResolver.ResolveContract(targetType).DefaultCreator();
             }
             // objectType defines a parameterless constructor
             else if (objectType.GetConstructors().Any(x => !x.GetParameters().Any()))
@@ -97,7 +97,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.JsonConverters
             }
             else
             {
-                throw new InvalidOperationException(string.Format("Unable to instanciate object type. (Type={0})", type1));
+                throw new InvalidOperationException(string.Format("Unable to instanciate object type. (Type={0})", targetType));
             }
 
             return existingValue;

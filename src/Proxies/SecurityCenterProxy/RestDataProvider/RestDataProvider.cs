@@ -103,8 +103,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
         public async Task<TResult> GetAsync<TResult>(Uri requestUri)
         {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-            TResult result = await Execute<TResult>(request);
-            return result;
+            return await Execute<TResult>(request);
         }
 
         #endregion
@@ -147,8 +146,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
 
                 try
                 {
-                    HttpResponseMessage response = await _transaction.ExecuteAsync().ConfigureAwait(true);
-                    return response;
+                    return await _transaction.ExecuteAsync().ConfigureAwait(true);
                 }
                 finally
                 {
@@ -245,13 +243,11 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
 
             private HttpResponseMessage GetResponse(HttpRequestMessage request, TransactionResultItem transactionResult)
             {
-                HttpResponseMessage httpResponseMessage = new HttpResponseMessage(transactionResult.StatusCode)
+                return new HttpResponseMessage(transactionResult.StatusCode)
                 {
                     RequestMessage = request,
                     Content = new StringContent(transactionResult.Result?.ToString(), Encoding.UTF8, "application/json"),
                 };
-
-                return httpResponseMessage;
             }
 
             private async Task<HttpRequestMessage> GenerateTransactionRequestAsync()
@@ -347,8 +343,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
         private async Task<TResult> Execute<TResult>(HttpRequestMessage request)
         {
             HttpResponseMessage response = await Execute(request).ConfigureAwait(true);
-            TResult result = JsonConvert.DeserializeObject<TResult>(await response.Content.ReadAsStringAsync().ConfigureAwait(true));
-            return result;
+            return JsonConvert.DeserializeObject<TResult>(await response.Content.ReadAsStringAsync().ConfigureAwait(true));
         }
 
         private async Task<HttpResponseMessage> Execute(HttpRequestMessage request, bool ignoreTransactionScope = false)
