@@ -1,4 +1,4 @@
-// The jobs that need no server (J2 to J10), each a command of the example.
+// The jobs that need no server, each a command of the example.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +35,7 @@ namespace TelroTo.Example
                 return new { SystemId = service.GetSystemId(), CollectionPolicy = service.GetCollectionPolicy() };
             };
 
-            // J7: each form of authentication prints the identity's claims, or null when it is refused.
+            // Each form of authentication prints the identity's claims, or null when it is refused.
             Commands["auth-certificate"] = args => Claims(Resolve<IAuthenticationService>().Authenticate(
                 new ClientCertificateAuthenticationRequest { GusId = args.Dequeue(), Certificate = new X509Certificate2(args.Dequeue()) }));
             Commands["auth-password"] = args => Claims(Resolve<IAuthenticationService>().Authenticate(args.Dequeue(), args.Dequeue()));
@@ -47,7 +47,7 @@ namespace TelroTo.Example
                 return "reset";
             };
 
-            // J8: diagnostic-set TYPE CODE MESSAGE, diagnostics, diagnostics-by-type TYPE[,TYPE...]
+            // diagnostic-set TYPE CODE MESSAGE, diagnostics, diagnostics-by-type TYPE[,TYPE...]
             Commands["diagnostic-set"] = args =>
             {
                 var entry = new DiagnosticEntry
@@ -64,7 +64,7 @@ namespace TelroTo.Example
             Commands["diagnostics-by-type"] = args => Resolve<IDiagnosticService>().GetDiagnosticsByType(
                 args.Dequeue().Split(',').Select(type => (DiagnosticType)Enum.Parse(typeof(DiagnosticType), type, true)).ToList());
 
-            // J9: the host's master GUS address changes; the janitor unpins the old master's certificate.
+            // The host's master GUS address changes; the janitor unpins the old master's certificate.
             Commands["pinned-certificates"] = _ => new Dictionary<string, string>(Host.Settings.PinnedServerCertificates);
             Commands["change-master"] = args =>
             {

@@ -1,4 +1,4 @@
-// The jobs that talk to the online services (J11 to J14), each a command of the example; the stand-in servers
+// The jobs that talk to the online services, each a command of the example; the stand-in servers
 // (stubs/start-servers.sh) answer them. Input files: example/data/. A hash argument "this" means this machine's hash,
 // as the online token was requested with it.
 using System;
@@ -25,7 +25,7 @@ namespace TelroTo.Example
     {
         static partial void AddOnlineCommands()
         {
-            // J11: the online token (reset it with reset-online-token); set-system-id ID|none changes the host's system id.
+            // The online token (reset it with reset-online-token); set-system-id ID|none changes the host's system id.
             Commands["online-token"] = _ =>
             {
                 var token = Resolve<IAuthenticationProvider>().GetToken();
@@ -53,7 +53,7 @@ namespace TelroTo.Example
                 return seconds;
             };
 
-            // J12: set-policy Off|Private|Anonymous|Public, then submit-* FILE, is-*-needed HASH..., firmware-recommendations FILE.
+            // set-policy Off|Private|Anonymous|Public, then submit-* FILE, is-*-needed HASH..., firmware-recommendations FILE.
             Commands["set-policy"] = args =>
             {
                 var policy = (CollectionPolicy)Enum.Parse(typeof(CollectionPolicy), args.Dequeue(), true);
@@ -72,7 +72,7 @@ namespace TelroTo.Example
             Commands["firmware-recommendations"] = args => Reports().GetRecommendedFirmwareReport(Read<FirmwareReport>(args));
             Commands["api-version"] = _ => Reports().GetApiVersion();
 
-            // J13: log-warning TEXT adds an entry to the online log (as any warning of the module does); submit-online-log sends it.
+            // log-warning TEXT adds an entry to the online log (as any warning of the module does); submit-online-log sends it.
             Commands["log-warning"] = args =>
             {
                 var text = args.Dequeue();
@@ -87,7 +87,7 @@ namespace TelroTo.Example
                 return new { Before = before, After = OnlineLog() };
             };
 
-            // J14: upload-file PRODUCT-ID FILE
+            // upload-file PRODUCT-ID FILE
             Commands["upload-file"] = args =>
             {
                 var productId = Guid.Parse(args.Dequeue());

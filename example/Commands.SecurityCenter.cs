@@ -1,4 +1,4 @@
-// The Security Center jobs (J15, J16), each a command of the example; the Security Center stand-in
+// The Security Center jobs, each a command of the example; the Security Center stand-in
 // (stubs/start-servers.sh, https://localhost) answers them from stubs/data/securitycenter.json.
 // A FEDERATION argument (NotFederated, Federated or All) is optional; NotFederated when left out.
 using System;
@@ -24,7 +24,7 @@ namespace TelroTo.Example
     {
         static partial void AddSecurityCenterCommands()
         {
-            // J15: one command a query of ISecurityCenterProxy, through ISecurityCenterProxyFactory.
+            // One command a query of ISecurityCenterProxy, through ISecurityCenterProxyFactory.
             Commands["sc-access-control-units"] = args => Sc(proxy => proxy.GetAccessControlUnits(Federation(args)).Result);
             Commands["sc-lpr-units"] = args => Sc(proxy => proxy.GetLPRUnits(Federation(args)).Result);
             Commands["sc-video-units"] = args => Sc(proxy => proxy.GetVideoUnits(Federation(args)).Result);
@@ -92,7 +92,7 @@ namespace TelroTo.Example
                 }
             };
 
-            // J16: sc-events SECONDS: connects to the hub and prints each EntityAdded and EventReceived as it arrives
+            // sc-events SECONDS: connects to the hub and prints each EntityAdded and EventReceived as it arrives
             // (push them with POST http://127.0.0.1:5080/standin/hub/event?source=ID&type=FirmwareUpgradeSuccess or
             // /standin/hub/entity-added?id=ID&type=VideoUnits; an entity added in the first 60 s is not raised).
             Commands["sc-events"] = args =>

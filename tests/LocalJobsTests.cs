@@ -18,7 +18,7 @@ using Xunit;
 namespace TelroTo.Modules.Core.Tests
 {
     /// <summary>
-    /// The jobs that need no server (J2 to J10), through the module loaded as the host loads it, and the rules they rest on.
+    /// The jobs that need no server, through the module loaded as the host loads it, and the rules they rest on.
     /// </summary>
     public class LocalJobsTests
     {
@@ -26,7 +26,7 @@ namespace TelroTo.Modules.Core.Tests
         private static readonly string CertificateFile = Path.Combine(LoadedModule.Root, "example", "data", "slave-gus-01.cer");
 
         [Fact]
-        public void J2_GusTypeComesFromTheHost()
+        public void GusTypeComesFromTheHost()
         {
             using (var loaded = new LoadedModule(settings => settings.UpdaterService.GusType = GusType.Slave))
             {
@@ -35,7 +35,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J3_InstalledSoftwareGroupsAdditionalNamesInAnyCaseAndKeepsTheLast()
+        public void InstalledSoftwareGroupsAdditionalNamesInAnyCaseAndKeepsTheLast()
         {
             using (var loaded = new LoadedModule())
             {
@@ -50,7 +50,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J3_WithoutSecurityCenterThereIsNoVersionAndNoFeature()
+        public void WithoutSecurityCenterThereIsNoVersionAndNoFeature()
         {
             using (var loaded = new LoadedModule(settings => settings.UpdaterService.UpdatableSoftware.Remove(InstalledSoftwareType.SecurityCenter)))
             {
@@ -61,7 +61,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J4_MachineInformationHashesTheIdentifiersAndReadsTheOemModel()
+        public void MachineInformationHashesTheIdentifiersAndReadsTheOemModel()
         {
             using (var loaded = new LoadedModule())
             {
@@ -78,7 +78,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J4_NoInternetWhenDisabledOrWhenNoCheckAnswersAndNoOemForAnUnknownModel()
+        public void NoInternetWhenDisabledOrWhenNoCheckAnswersAndNoOemForAnUnknownModel()
         {
             using (var loaded = new LoadedModule(settings =>
             {
@@ -101,7 +101,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J5_HardwareInformationKeepsOnlyCompleteHardware()
+        public void HardwareInformationKeepsOnlyCompleteHardware()
         {
             using (var loaded = new LoadedModule())
             {
@@ -118,7 +118,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J5_HardwareThatCannotBeReadGivesEmptyLists()
+        public void HardwareThatCannotBeReadGivesEmptyLists()
         {
             using (var loaded = new LoadedModule(_ => Environment.SetEnvironmentVariable("WMI_DATA_FILE", "missing.json")))
             {
@@ -129,7 +129,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J6_SystemIdAndCollectionPolicyComeFromSecurityCenter()
+        public void SystemIdAndCollectionPolicyComeFromSecurityCenter()
         {
             using (var loaded = new LoadedModule(settings => settings.SecurityCenter.CollectionPolicy = CollectionPolicy.Private))
             {
@@ -140,7 +140,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J7_EachFormOfAuthenticationGrantsItsPrivileges()
+        public void EachFormOfAuthenticationGrantsItsPrivileges()
         {
             using (var loaded = new LoadedModule())
             {
@@ -154,7 +154,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J7_ClientCertificateRefusals()
+        public void ClientCertificateRefusals()
         {
             using (var loaded = new LoadedModule())
             {
@@ -178,7 +178,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J7_PasswordRefusalsAndTheEmptyPassword()
+        public void PasswordRefusalsAndTheEmptyPassword()
         {
             using (var loaded = new LoadedModule())
             {
@@ -195,7 +195,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J7_SecurityCenterWebTokenRefusalsAndRoles()
+        public void SecurityCenterWebTokenRefusalsAndRoles()
         {
             using (var loaded = new LoadedModule())
             {
@@ -216,7 +216,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J8_DiagnosticsAreSetListedAndListedByType()
+        public void DiagnosticsAreSetListedAndListedByType()
         {
             using (var loaded = new LoadedModule())
             {
@@ -230,7 +230,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J9_ChangingTheMasterUnpinsOnlyTheOldMastersCertificate()
+        public void ChangingTheMasterUnpinsOnlyTheOldMastersCertificate()
         {
             using (var loaded = new LoadedModule())
             {
@@ -247,7 +247,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J10_InstalledProductsAreMappedFromEveryKindOfProduct()
+        public void InstalledProductsAreMappedFromEveryKindOfProduct()
         {
             using (var loaded = new LoadedModule())
             {

@@ -8,7 +8,7 @@ namespace TelroTo.Modules.Core.Tests
     public class ModuleLoadTests
     {
         [Fact]
-        public void J1_LoadedModuleResolvesEveryRegisteredTypeAndLoadsItsEightServices()
+        public void LoadedModuleResolvesEveryRegisteredTypeAndLoadsItsEightServices()
         {
             using (var loaded = new LoadedModule())
             {

@@ -1,4 +1,4 @@
-// The jobs that talk to the online services (J11 to J14) through the loaded module, and their rules, against the
+// The jobs that talk to the online services through the loaded module, and their rules, against the
 // stand-in servers (stubs/start-servers.sh; .ci/run starts them). The stand-in's own routes (standin/...) steer it
 // and show what it received.
 using System;
@@ -49,7 +49,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J11_TokenCarriesTheSystemIdAndIsCached()
+        public void TokenCarriesTheSystemIdAndIsCached()
         {
             using (var loaded = new LoadedModule())
             {
@@ -65,7 +65,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J12_MachineReportIsNeededUntilSubmitted()
+        public void MachineReportIsNeededUntilSubmitted()
         {
             using (var loaded = new LoadedModule(settings => settings.SecurityCenter.CollectionPolicy = CollectionPolicy.Public))
             {
@@ -90,7 +90,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J13_OnlineLogIsSubmittedAndCleared()
+        public void OnlineLogIsSubmittedAndCleared()
         {
             using (var loaded = new LoadedModule())
             {
@@ -105,7 +105,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public async Task J14_UploadedFileIsKeptWithItsSize()
+        public async Task UploadedFileIsKeptWithItsSize()
         {
             using (var loaded = new LoadedModule())
             {

@@ -23,7 +23,7 @@ using Xunit;
 namespace TelroTo.Modules.Core.Tests
 {
     /// <summary>
-    /// The Security Center jobs (J15, J16) through the loaded module, against the Security Center stand-in
+    /// The Security Center jobs through the loaded module, against the Security Center stand-in
     /// (stubs/start-servers.sh) that answers from stubs/data/securitycenter.json.
     /// </summary>
     public class SecurityCenterTests
@@ -50,7 +50,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_TheFactorysProxyAnswersEveryQueryFromTheDataFile()
+        public void TheFactorysProxyAnswersEveryQueryFromTheDataFile()
         {
             using (var loaded = new LoadedModule())
             {
@@ -94,7 +94,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_FederationFiltersOnIsFederated()
+        public void FederationFiltersOnIsFederated()
         {
             using (var loaded = new LoadedModule())
             {
@@ -111,7 +111,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_ARoleOfAnArchiverTypeComesBackAsArchiver()
+        public void ARoleOfAnArchiverTypeComesBackAsArchiver()
         {
             using (var loaded = new LoadedModule())
             {
@@ -128,7 +128,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_UnitsByIdsAcrossKindsAndEntityByIdOfAGivenType()
+        public void UnitsByIdsAcrossKindsAndEntityByIdOfAGivenType()
         {
             using (var loaded = new LoadedModule())
             {
@@ -155,7 +155,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_ErrorStatusesBecomeAuthenticationSecurityAndApiExceptions()
+        public void ErrorStatusesBecomeAuthenticationSecurityAndApiExceptions()
         {
             using (var loaded = new LoadedModule())
             {
@@ -173,7 +173,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_TokenAuthenticationWinsOverBasicAndIsCheckedToo()
+        public void TokenAuthenticationWinsOverBasicAndIsCheckedToo()
         {
             using (var loaded = new LoadedModule())
             {
@@ -191,7 +191,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J15_ATransactionSendsSeveralRequestsInOnePost()
+        public void ATransactionSendsSeveralRequestsInOnePost()
         {
             using (var loaded = new LoadedModule())
             using (var provider = new RestDataProvider(loaded.Resolve<ILogHelperFactory>(), new RestDataProviderOptions { BaseAddress = RestBase, RestPassword = Password }))
@@ -225,7 +225,7 @@ namespace TelroTo.Modules.Core.Tests
         }
 
         [Fact]
-        public void J16_APushedEventRaisesEventReceivedButAnEntityAddedInTheFirstMinuteIsNotRaised()
+        public void APushedEventRaisesEventReceivedButAnEntityAddedInTheFirstMinuteIsNotRaised()
         {
             using (var loaded = new LoadedModule())
             using (var http = new HttpClient())
