@@ -151,9 +151,9 @@ namespace TelroTo.Example
                 var response = request.Result;
                 return new { Route = route, Status = response.StatusCode, Result = JToken.Parse(response.Content.ReadAsStringAsync().Result) };
             }
-            catch (AggregateException exception)
+            catch (Exception exception)
             {
-                var error = exception.Flatten().InnerExceptions.First();
+                var error = (exception as AggregateException)?.Flatten().InnerExceptions.First() ?? exception;
                 return new { Route = route, Error = error.GetType().Name, error.Message };
             }
         }

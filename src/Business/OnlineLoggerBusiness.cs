@@ -144,7 +144,7 @@ namespace TelroTo.Modules.Core.Business
 
         private void PostSubmissionClearLogEntries()
         {
-            _logEntries.Clear();
+            ClearLogEntries();
             lock (_submissionTriesCountLock)
             {
                 _submissionTriesCount = 0;

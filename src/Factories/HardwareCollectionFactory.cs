@@ -14,7 +14,8 @@ namespace TelroTo.Modules.Core.Factories
         /// <returns>A list of <see cref="IHardware"/> instances for the given <paramref name="hardwareType"/>.</returns>
         public IEnumerable<IHardware> GetHardwareCollection(string hardwareType)
         {
-            using (var managementObjectCollection = new ManagementClass(hardwareType).GetInstances())
+            using (var managementClass = new ManagementClass(hardwareType))
+            using (var managementObjectCollection = managementClass.GetInstances())
             {
                 return
                     managementObjectCollection

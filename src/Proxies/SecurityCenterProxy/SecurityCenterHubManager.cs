@@ -59,7 +59,6 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
             _logger = logHelperFactory.CreateLoggerHelper(nameof(SecurityCenterHubManager));
             _masterGusParameters = masterGusParameters;
             _cryptographyHelper = cryptographyHelper;
-            _masterGusParameters.Change += MasterGusParametersOnChange;
             _computerManager = computerManager;
 
             var baseAddress = new Uri($"https://{_masterGusParameters.SecurityCenterDirectory}/REST");
@@ -104,6 +103,8 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
                 _connection.Closed -= ConnectionOnClosed;
                 _connection.StateChanged -= ConnectionOnStateChanged;
                 _connection.Error -= ConnectionOnError;
+                _masterGusParameters.Change -= MasterGusParametersOnChange;
+                _debounceRestartRestHub.Dispose();
                 Disconnect();
                 _connection = null;
             }
@@ -265,6 +266,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
             };
 
             _debounceRestartRestHub = new Debouncer(true, Start, _restartRestHubDebouncerTimeout);
+            _masterGusParameters.Change += MasterGusParametersOnChange;
 
             InitializeConnection();
 
@@ -385,7 +387,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy
         {
             if (_restartRestHubDebouncerTimeout < MaxRestHubDebouncerTimeout)
             {
-                _restartRestHubDebouncerTimeout *= 2;
+                _restartRestHubDebouncerTimeout = Math.Min(_restartRestHubDebouncerTimeout * 2, MaxRestHubDebouncerTimeout);
             }
 
             _debounceRestartRestHub?.Dispose();

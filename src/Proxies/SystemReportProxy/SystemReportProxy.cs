@@ -133,11 +133,10 @@ namespace TelroTo.Modules.Core.Proxies.SystemReportProxy
             var content = new ObjectContent<FirmwareReport>(firmwareReport, new JsonMediaTypeFormatter());
 
             Authenticate();
-            var response = Post(webMethod, content);
-            var recommendedFirmwares = response.Content.ReadAsAsync<RecommendedFirmwareReport>().Result;
-            response.Dispose();
-
-            return recommendedFirmwares;
+            using (var response = Post(webMethod, content))
+            {
+                return response.Content.ReadAsAsync<RecommendedFirmwareReport>().Result;
+            }
         }
 
         public bool IsInventoryReportNeeded(string systemIdHash)

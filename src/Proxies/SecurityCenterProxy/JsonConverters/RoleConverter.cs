@@ -84,7 +84,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.JsonConverters
             // objectType defines a constructor with a single id parameter
             else if (objectType.GetConstructors().Any(x => x.GetParameters().Count(y => y.ParameterType == _idType) == 1))
             {
-                existingValue = Activator.CreateInstance(objectType, idValue);
+                existingValue = Activator.CreateInstance(objectType, new Guid(idValue));
             }
 
             // Populate is like calling base.Read(reader, serializer), this continues the deserialization as normal.

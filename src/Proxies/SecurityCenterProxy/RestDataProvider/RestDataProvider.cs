@@ -193,7 +193,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
             {
                 foreach (HttpRequestMessage request in requests)
                 {
-                    await AddAsync(request);
+                    _ = AddAsync(request);
                 }
             }
 
@@ -373,7 +373,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider
 
             using (await _transactionLock.LockAsync())
             {
-                task = _transaction.AddAsync(request);
+                task = _transaction?.AddAsync(request) ?? _httpClient.SendAsync(request);
             }
 
             return await task;

@@ -33,6 +33,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider.Exce
             : base(info, context)
         {
             ResponseBody = info.GetString("ResponseBody");
+            StatusCode = (HttpStatusCode)info.GetValue("StatusCode", typeof(HttpStatusCode));
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -43,6 +44,7 @@ namespace TelroTo.Modules.Core.Proxies.SecurityCenterProxy.RestDataProvider.Exce
             }
 
             info.AddValue("ResponseBody", ResponseBody);
+            info.AddValue("StatusCode", StatusCode);
             base.GetObjectData(info, context);
         }
     }
